@@ -31,12 +31,14 @@ namespace IFSLib.Tests
         public void SingularSystemsReturnFalse()
         {
             Assert.False(LinearEquationSolver.Solve(new float[,] { { 1f, 2f, 3f }, { 2f, 4f, 6f } }));
+            Assert.False(LinearEquationSolver.Solve(new float[,] { { 0f, 1f, 2f }, { 0f, 1f, 3f } }));
         }
 
         [Fact]
-        public void RejectsAMatrixThatIsNotNByNPlusOne()
+        public void RejectsANullMatrixOrOneThatIsNotNByNPlusOne()
         {
             Assert.Throws<ArgumentException>(() => LinearEquationSolver.Solve(new float[2, 2]));
+            Assert.Throws<ArgumentException>(() => LinearEquationSolver.Solve(null));
         }
     }
 }

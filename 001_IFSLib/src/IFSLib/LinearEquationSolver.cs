@@ -6,12 +6,11 @@ namespace IFSLib
     {
         /// <summary>
         /// Solves an N×(N+1) augmented system in place. On true, column N holds x; on false, the
-        /// system is singular. The argument is dereferenced before the null check, so a null M
-        /// throws NullReferenceException rather than ArgumentException.
+        /// system is singular. A null M, or one that is not N×(N+1), throws ArgumentException.
         /// </summary>
         public static bool Solve(float[,] M)
         {
-            int N = M.GetUpperBound(0) + 1;
+            int N = M == null ? 0 : M.GetUpperBound(0) + 1;
             if (M == null || M.Length != N * (N + 1))
                 throw new ArgumentException("The algorithm must be provided with a (n x n+1) matrix.");
 
@@ -33,7 +32,7 @@ namespace IFSLib
                             break;
                         }
                     }
-                    if (M[_k, k] != 0)
+                    if (_k < N)
                     {
                         float[] work = new float[N + 1];
                         for (int i = 0; i < N + 1; i++)
