@@ -285,6 +285,7 @@ namespace FractalIFS
                         // rejected depth is not regenerated a second time.
                         sliderValueChanged = true;
                         this.recursionSlider.Value = e.OldValue;
+                        (currentIFS as DeterministicIFS).MaxCount = (int)e.OldValue;
                         MessageBox.Show(ae.Message);
                     }
                 }
