@@ -25,6 +25,12 @@ namespace IFSLib.Tests
             Assert.True(LinearEquationSolver.Solve(m));
             Assert.Equal(1f, m[0, 2], 5);
             Assert.Equal(2f, m[1, 2], 5);
+
+            // No diagonal entry is zero at the start; the second pivot becomes zero in elimination.
+            m = new float[,] { { 1f, 1f, 1f, 6f }, { 1f, 1f, 2f, 9f }, { 1f, 2f, 3f, 14f } };
+
+            Assert.True(LinearEquationSolver.Solve(m));
+            Assert.Equal(new float[] { 1f, 2f, 3f }, new[] { m[0, 3], m[1, 3], m[2, 3] });
         }
 
         [Fact]

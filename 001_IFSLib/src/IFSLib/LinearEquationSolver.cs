@@ -47,11 +47,8 @@ namespace IFSLib
                         return false;
                     }
                 }
-            }
 
-            // umformen Dreiecksform
-            for (int k = 0; k + 1 < N; k++)
-            {
+                // umformen Dreiecksform
                 for (int i = k + 1; i < N; i++)
                 {
                     float s = M[k, k];
