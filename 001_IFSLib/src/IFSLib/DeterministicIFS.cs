@@ -79,6 +79,7 @@ namespace IFSLib
             if (vertexBuffer != -1)
             {
                 GL.DeleteBuffers(1, ref vertexBuffer);
+                GL.DeleteBuffers(1, ref colorBuffer);
             }
             
 
@@ -194,6 +195,7 @@ namespace IFSLib
                 GL.DeleteBuffers(1, ref colorBuffer);
                 GL.DeleteVertexArrays(1, ref vertexAttribArray);
             }
+            base.Dispose();
         }
 
         #endregion

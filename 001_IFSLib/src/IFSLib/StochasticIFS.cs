@@ -130,7 +130,12 @@ namespace IFSLib
         public override void Dispose()
         {
             if (newBuffer != -1)
+            {
                 GL.DeleteBuffers(1, ref newBuffer);
+                GL.DeleteBuffers(1, ref colorBuffer);
+                GL.DeleteVertexArrays(1, ref vertexAttribArray);
+            }
+            base.Dispose();
         }
 
         #endregion
