@@ -69,6 +69,7 @@ namespace FractalIFS
 
             //-- initialize transformation matrix to create an optimal starting situation
             translation = Matrix4.CreateTranslation(new Vector3(-0.5f, -0.5f, 0));
+            modelViewMatrix = translation * Matrix4.Scale(zoomLevel);
             ShaderHelper.SetModelViewMatrix(modelViewMatrix * projection);
 
             glControl.Refresh();
@@ -363,14 +364,14 @@ namespace FractalIFS
                 temp[temp.Length - 1] = new IfsMatrix();
                 currentIFS.System.Matrices = temp;
                 ifsGrid.ItemsSource = currentIFS.System.Matrices;
-                glControl.Refresh();
+                tryGenerateBuffers();
             }
             else if (currentIFS != null && currentIFS.System == null)
             {
                 currentIFS.System = new Ifs();
                 currentIFS.System.Matrices = new IfsMatrix[] { new IfsMatrix() };
                 ifsGrid.ItemsSource = currentIFS.System.Matrices;
-                glControl.Refresh();
+                tryGenerateBuffers();
             }
         }
 
