@@ -69,13 +69,6 @@ namespace IFSLib
             // This leaves the program current. A GL context must already be current on the calling
             // thread.
             GL.UseProgram(shaderProgramHandle);
-            string infoProg = GL.GetProgramInfoLog(shaderProgramHandle);
-            string infoVertex = GL.GetShaderInfoLog(vertexShaderHandle);
-            string infoFrag = GL.GetShaderInfoLog(fragmentShaderHandle);
-            int a = GL.GetAttribLocation(shaderProgramHandle, "inPosition");
-            int b = GL.GetAttribLocation(shaderProgramHandle, "inColor");
-
-
         }
 
         public static void SetModelViewMatrix(Matrix4 matrix)
