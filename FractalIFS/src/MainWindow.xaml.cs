@@ -63,9 +63,9 @@ namespace FractalIFS
             glControl.MouseUp += new System.Windows.Forms.MouseEventHandler(mouseUp);
 
             // Setting the index raises SelectionChanged synchronously, which creates the initial
-            // DeterministicIFS before the vertex shader is created on the next line.
+            // DeterministicIFS before the shader program is created on the next line.
             algorithmTypeBox.SelectedIndex = 1;
-            ShaderHelper.CreateVertexShader();
+            ShaderHelper.CreateShaderProgram();
 
             //-- initialize transformation matrix to create an optimal starting situation
             translation = Matrix4.CreateTranslation(new Vector3(-0.5f, -0.5f, 0));

@@ -8,12 +8,12 @@ namespace IFSLib.Tests
     public class ShaderHelperTests
     {
         [Fact]
-        public void CreateVertexShaderLinksTheProgramWithBoundAttributes()
+        public void CreateShaderProgramLinksTheProgramWithBoundAttributes()
         {
             using (GameWindow window = new GameWindow())
             {
                 window.MakeCurrent();
-                ShaderHelper.CreateVertexShader();
+                ShaderHelper.CreateShaderProgram();
                 int program = ShaderHelper.ShaderProgramHandle;
 
                 int linked;
@@ -30,7 +30,7 @@ namespace IFSLib.Tests
             using (GameWindow window = new GameWindow())
             {
                 window.MakeCurrent();
-                ShaderHelper.CreateVertexShader();
+                ShaderHelper.CreateShaderProgram();
                 ShaderHelper.SetModelViewMatrix(Matrix4.CreateTranslation(1f, 2f, 3f));
 
                 float[] values = new float[16];

@@ -46,7 +46,7 @@ namespace IFSLib
             ";
 
 
-        public static void CreateVertexShader()
+        public static void CreateShaderProgram()
         {
             vertexShaderHandle = GL.CreateShader(ShaderType.VertexShader);
             fragmentShaderHandle = GL.CreateShader(ShaderType.FragmentShader);
