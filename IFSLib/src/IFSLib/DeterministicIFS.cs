@@ -81,10 +81,6 @@ namespace IFSLib
                 GL.DeleteBuffers(1, ref vertexBuffer);
                 GL.DeleteBuffers(1, ref colorBuffer);
             }
-            
-
-            int numMatrices = this.System.Matrices.Length;
-            double numPolys = Math.Pow(numMatrices, maxCount);
 
             generateIFSPolygons();
         }
