@@ -28,7 +28,7 @@ namespace IFSLib
             set { startingVertex = value; }
         }
 
-        private int newBuffer = -1;
+        private int vertexBuffer = -1;
         private int vertexAttribArray = -1;
         private int colorBuffer = -1;
         private int bufferLen = 0;
@@ -36,9 +36,9 @@ namespace IFSLib
         public override void GenerateTransformsAndBuffers()
         {
             // vorhandene Buffer löschen:
-            if (newBuffer != -1)
+            if (vertexBuffer != -1)
             {
-                GL.DeleteBuffers(1, ref newBuffer);
+                GL.DeleteBuffers(1, ref vertexBuffer);
                 GL.DeleteBuffers(1, ref colorBuffer);
             }
 
@@ -49,7 +49,7 @@ namespace IFSLib
 
 
             List<Vector4> vertices = new List<Vector4>();
-            List<Vector3> aColor = new List<Vector3>();
+            List<Vector3> pointColors = new List<Vector3>();
 
             // This starts at 1, so it produces at most maxIter - 1 samples. A value of 0 or less
             // leaves the buffers empty.
@@ -76,7 +76,7 @@ namespace IFSLib
                         if (PointIndex > 10)
                         {
                             vertices.Add(Vector4.Transform(startingVertex, IFSIteration));
-                            aColor.Add(colors[i]);
+                            pointColors.Add(colors[i]);
                         }
 
                         break;
@@ -92,9 +92,9 @@ namespace IFSLib
             GL.GenVertexArrays(1, out vertexAttribArray);
             GL.BindVertexArray(vertexAttribArray);
 
-            GL.GenBuffers(1, out newBuffer);
+            GL.GenBuffers(1, out vertexBuffer);
             GL.BindBuffer(BufferTarget.ArrayBuffer, 0);
-            GL.BindBuffer(BufferTarget.ArrayBuffer, newBuffer);
+            GL.BindBuffer(BufferTarget.ArrayBuffer, vertexBuffer);
 
             GL.EnableVertexAttribArray(0);
             GL.VertexAttribPointer(0, 4, VertexAttribPointerType.Float, false, 0, 0);
@@ -108,7 +108,7 @@ namespace IFSLib
             GL.EnableVertexAttribArray(1);
             GL.VertexAttribPointer(1, 3, VertexAttribPointerType.Float, false, 0, 0);
             // Each colour parallels a point, so both buffers have vertices.Count entries.
-            GL.BufferData<Vector3>(BufferTarget.ArrayBuffer, (IntPtr)(vertices.Count * Vector3.SizeInBytes), aColor.ToArray(), BufferUsageHint.StaticDraw);
+            GL.BufferData<Vector3>(BufferTarget.ArrayBuffer, (IntPtr)(vertices.Count * Vector3.SizeInBytes), pointColors.ToArray(), BufferUsageHint.StaticDraw);
             bufferLen = vertices.Count;
             GL.BindBuffer(BufferTarget.ArrayBuffer, 0);
 
@@ -129,9 +129,9 @@ namespace IFSLib
 
         public override void Dispose()
         {
-            if (newBuffer != -1)
+            if (vertexBuffer != -1)
             {
-                GL.DeleteBuffers(1, ref newBuffer);
+                GL.DeleteBuffers(1, ref vertexBuffer);
                 GL.DeleteBuffers(1, ref colorBuffer);
                 GL.DeleteVertexArrays(1, ref vertexAttribArray);
             }
